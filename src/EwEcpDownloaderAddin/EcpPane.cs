@@ -655,7 +655,7 @@ namespace EwEcpDownloaderAddin
                         }
 
                         mnWindowHandle = (ulong)mEcpDlProcess.MainWindowHandle;
-                        mEwDockingPaneX.attach(mnWindowHandle);
+                        Add2dPan(mnWindowHandle);
                     }
                 }
                 else
