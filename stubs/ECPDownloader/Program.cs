@@ -17,7 +17,7 @@ namespace ECPDownloader
             {
                 window.FormBorderStyle = FormBorderStyle.None;
             }
-            window.Controls.Add(new Label { Dock = DockStyle.Fill, Text = address });
+            window.Controls.Add(new Label { Dock = DockStyle.Fill, Text = address, UseMnemonic = false });
             Application.Run(window);
         }
     }

@@ -50,11 +50,16 @@ namespace ElectricalAddinSDK.Commands
 
         public override EwErrorCode Register()
         {
-            EwErrorCode errorCode = base.Register();
             EwRibbonGroupX group = FindGroup();
-            if (errorCode != EwErrorCode.EW_NO_ERROR || group == null)
+            if (group == null)
             {
-                return group == null ? EwErrorCode.EW_INVALID_OBJECT : errorCode;
+                return EwErrorCode.EW_INVALID_OBJECT;
+            }
+
+            EwErrorCode errorCode = base.Register();
+            if (errorCode != EwErrorCode.EW_NO_ERROR)
+            {
+                return errorCode;
             }
 
             EwRibbonControlX control = group.insertControl(GetPositionToInsertCtrl(), RibbonControlType, CommandName, out errorCode);

@@ -76,10 +76,11 @@ namespace EwAPI
 
     public class EwDockingPaneManagerX
     {
-        public string GUID { get; private set; }
+        private string guid;
+
         public List<EwDockingPaneX> Panes { get; } = new();
 
-        public void setGUID(string guid) => GUID = guid;
+        public void setGUID(string guid) => this.guid = guid;
 
         public EwDockingPaneX createPane(string caption, out EwErrorCode errorCode)
         {

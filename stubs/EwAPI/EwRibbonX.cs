@@ -120,14 +120,13 @@ namespace EwAPI
         public string ToolTip { get; private set; }
         public string Description { get; private set; }
         public string ImagePath { get; private set; }
-        public EwRibbonButtonSize Size { get; private set; }
         public bool Check { get; private set; }
 
         public void setCaption(string caption) => Caption = caption;
         public void setToolTip(string toolTip) => ToolTip = toolTip;
         public void setDescription(string description) => Description = description;
         public void setImage(string imagePath) => ImagePath = imagePath;
-        public void setSize(EwRibbonButtonSize size) => Size = size;
+        public void setSize(EwRibbonButtonSize size) { }
         public void setCheck(bool check) => Check = check;
     }
 }
