@@ -42,6 +42,13 @@ namespace EwEcpDownloaderAddin.Tests
         private static object Call(EcpPane pane, string method, params object[] arguments) =>
             typeof(EcpPane).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pane, arguments);
 
+        private void AssertNoCommandIsRegistered()
+        {
+            Assert.Empty(application.Commands);
+            Assert.Null(EcpGroup);
+            Assert.DoesNotContain(WindowsGroup.Controls, control => control.CommandName != null);
+        }
+
         [Theory]
         [InlineData(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign, 3, "Electrical Content Portal")]
         [InlineData(EwSeSoftType.kEwSeSoftTypeSwElectrical2DApp, 1, "")]
@@ -65,9 +72,7 @@ namespace EwEcpDownloaderAddin.Tests
         {
             Load(0);
 
-            Assert.Empty(application.Commands);
-            Assert.Null(EcpGroup);
-            Assert.DoesNotContain(WindowsGroup.Controls, control => control.CommandName != null);
+            AssertNoCommandIsRegistered();
         }
 
         [Fact]
@@ -77,9 +82,7 @@ namespace EwEcpDownloaderAddin.Tests
 
             Assert.Equal(EwErrorCode.EW_NO_ERROR, addin.onUnloadAddin());
 
-            Assert.Empty(application.Commands);
-            Assert.Null(EcpGroup);
-            Assert.DoesNotContain(WindowsGroup.Controls, control => control.CommandName != null);
+            AssertNoCommandIsRegistered();
         }
 
         [Theory]
