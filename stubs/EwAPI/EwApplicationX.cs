@@ -34,7 +34,7 @@ namespace EwAPI
         public EwEnvironmentX Environment { get; } = new();
         public EwDockingPaneManagerX DockingPaneManager { get; } = new();
 
-        private static T NoError<T>(T value, out EwErrorCode errorCode)
+        internal static T NoError<T>(T value, out EwErrorCode errorCode)
         {
             errorCode = EwErrorCode.EW_NO_ERROR;
             return value;
@@ -70,11 +70,7 @@ namespace EwAPI
 
     public class EwApplicationSettingsX
     {
-        public string getValue(EwApplicationSettingsValue value, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return "en-US";
-        }
+        public string getValue(EwApplicationSettingsValue value, out EwErrorCode errorCode) => EwApplicationX.NoError("en-US", out errorCode);
     }
 
     /// <summary>Stands for the user's rights: grants the features it holds.</summary>
@@ -90,11 +86,7 @@ namespace EwAPI
     {
         public List<string> Unarchived { get; } = new();
 
-        public EwDialogUnarchiveEnvironnementX getEwUnArchiveWizard(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return new EwDialogUnarchiveEnvironnementX(this);
-        }
+        public EwDialogUnarchiveEnvironnementX getEwUnArchiveWizard(out EwErrorCode errorCode) => EwApplicationX.NoError(new EwDialogUnarchiveEnvironnementX(this), out errorCode);
 
         public void unarchiveEnvironment(ref string archiveFilePath) => Unarchived.Add(archiveFilePath);
     }

@@ -109,17 +109,9 @@ namespace EwAPI
 
         public void attach(ulong windowHandle) => WindowHandle = windowHandle;
 
-        public bool isClosed(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return closed;
-        }
+        public bool isClosed(out EwErrorCode errorCode) => EwApplicationX.NoError(closed, out errorCode);
 
-        public bool isHidden(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return false;
-        }
+        public bool isHidden(out EwErrorCode errorCode) => EwApplicationX.NoError(false, out errorCode);
 
         public void show(bool activate)
         {

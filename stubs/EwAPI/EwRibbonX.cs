@@ -16,17 +16,9 @@ namespace EwAPI
             new EwRibbonTabX((int)EwRibbonMainTabType.kEwRibbonMainTabAdmin, "Admin", new EwRibbonGroupX(91, "Tools", new EwRibbonControlX(911, "Options"))),
         };
 
-        public int getTabCount(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return Tabs.Count;
-        }
+        public int getTabCount(out EwErrorCode errorCode) => EwApplicationX.NoError(Tabs.Count, out errorCode);
 
-        public EwRibbonTabX getTabAt(int index, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return Tabs[index];
-        }
+        public EwRibbonTabX getTabAt(int index, out EwErrorCode errorCode) => EwApplicationX.NoError(Tabs[index], out errorCode);
     }
 
     public class EwRibbonTabX
@@ -42,23 +34,11 @@ namespace EwAPI
         public string Caption { get; }
         public List<EwRibbonGroupX> Groups { get; } = new();
 
-        public int getID(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return ID;
-        }
+        public int getID(out EwErrorCode errorCode) => EwApplicationX.NoError(ID, out errorCode);
 
-        public int getGroupCount(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return Groups.Count;
-        }
+        public int getGroupCount(out EwErrorCode errorCode) => EwApplicationX.NoError(Groups.Count, out errorCode);
 
-        public EwRibbonGroupX getGroupAt(int index, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return Groups[index];
-        }
+        public EwRibbonGroupX getGroupAt(int index, out EwErrorCode errorCode) => EwApplicationX.NoError(Groups[index], out errorCode);
 
         public EwRibbonGroupX addGroup(string caption, out EwErrorCode errorCode)
         {
@@ -88,11 +68,7 @@ namespace EwAPI
         public string Caption { get; }
         public List<EwRibbonControlX> Controls { get; } = new();
 
-        public string getCaption(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return Caption;
-        }
+        public string getCaption(out EwErrorCode errorCode) => EwApplicationX.NoError(Caption, out errorCode);
 
         /// <summary>A negative position appends the control.</summary>
         public EwRibbonControlX insertControl(int position, EwRibbonControlType type, string commandName, out EwErrorCode errorCode)
