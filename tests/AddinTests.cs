@@ -27,6 +27,8 @@ namespace EwEcpDownloaderAddin.Tests
             return application;
         }
 
+        private EcpPane LoadPane() => (EcpPane)Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign).Commands["launchEcpPane"];
+
         private EwRibbonGroupX Group(int tabID, string caption) =>
             application.Ribbon.Tabs.Single(tab => tab.ID == tabID).Groups.SingleOrDefault(group => group.Caption == caption);
 
@@ -117,8 +119,7 @@ namespace EwEcpDownloaderAddin.Tests
         [Fact]
         public void Pane_IsShownOnlyWithTheRightAndTheButtonCheckFollowsIt()
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
             EwRibbonControlX paneButton = WindowsGroup.Controls.Single(control => control.CommandName == "launchEcpPane");
 
             Call(pane, "Add2dPan", 42UL);
@@ -133,8 +134,7 @@ namespace EwEcpDownloaderAddin.Tests
         [Fact]
         public void EcpServiceTicket_IsAskedOfTheConnectionServerAtTheEnvironmentsPort()
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
             using Process server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConnectionServer.exe")) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             Environment.SetEnvironmentVariable(EcpPane.ENV_VAR_NAME_GRPC_PORT, server.StandardOutput.ReadLine());
             try
@@ -157,8 +157,7 @@ namespace EwEcpDownloaderAddin.Tests
         [InlineData(".tewzipPart", false)]
         public void DownloadedArchive_IsRenamedBackToTewzipOnlyWhenMarkedShowOrHide(string extension, bool unarchived)
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
             string archive = Path.Combine(pane.GetECPTewzipDownloadFolderPath(), "parts" + extension);
             File.WriteAllText(archive, "");
 
@@ -171,8 +170,7 @@ namespace EwEcpDownloaderAddin.Tests
         [Fact]
         public void DownloadedArchive_TheDoNotShowAgainBoxMutesTheQuestionEvenWhenRefused()
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
 
             Console.SetIn(new StringReader("x\n2\n"));
             Assert.False((bool)Call(pane, "AskForUnarchiveWithoutInterface"));
@@ -183,8 +181,7 @@ namespace EwEcpDownloaderAddin.Tests
         [Fact]
         public void RequestFile_ClosesTheApplication()
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
             Call(pane, "InitECPRequestFileWatcher");
 
             File.WriteAllText(Path.Combine(dataFolder, "Temp", "ECP", "ECPRequest.ecpreq"), "");
@@ -199,8 +196,7 @@ namespace EwEcpDownloaderAddin.Tests
         [Fact]
         public void TimeOut_IsReadFromTheRegistryWithSixtySecondsByDefault()
         {
-            Load(EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign);
-            EcpPane pane = (EcpPane)application.Commands["launchEcpPane"];
+            EcpPane pane = LoadPane();
             PropertyInfo timeOut = typeof(EcpPane).GetProperty("mTimeOut", BindingFlags.Instance | BindingFlags.NonPublic);
             string keyName = EcpDlRegistry.GetRegistryKeyName(application.getCompanyName(out _), application.getSoftwareName(out _));
             Registry.CurrentUser.DeleteSubKeyTree(keyName, false);
