@@ -235,12 +235,22 @@ namespace EwEcpDownloaderAddin
 
             try
             {
-                // Every process with this name is ended before the folder is deleted, because a
-                // running downloader can hold files open and make the recursive delete fail with
-                // an IOException.
+                // Every process with this name is ended, and waited for, before the folder is
+                // deleted, because a running downloader can hold files open and make the recursive
+                // delete fail with an IOException. One that has already exited is skipped.
                 foreach (var process in System.Diagnostics.Process.GetProcessesByName(EcpDownloaderProcessName))
                 {
-                    process.Kill();
+                    using (process)
+                    {
+                        try
+                        {
+                            process.Kill();
+                            process.WaitForExit();
+                        }
+                        catch (InvalidOperationException)
+                        {
+                        }
+                    }
                 }
 
                 if (new DirectoryInfo(dataDirPath).Exists)
@@ -269,6 +279,10 @@ namespace EwEcpDownloaderAddin
                 errorCode = EwErrorCode.EW_CANNOT_REMOVE;
             }
             catch (IOException)
+            {
+                errorCode = EwErrorCode.EW_CANNOT_REMOVE;
+            }
+            catch (System.ComponentModel.Win32Exception)
             {
                 errorCode = EwErrorCode.EW_CANNOT_REMOVE;
             }
