@@ -168,12 +168,15 @@ namespace EwEcpDownloaderAddin.Tests
         }
 
         [Fact]
-        public void DownloadedArchive_TheDoNotShowAgainBoxMutesTheQuestionEvenWhenRefused()
+        public void DownloadedArchive_TheDoNotShowAgainBoxMutesTheQuestionOnlyWhenAccepted()
         {
             EcpPane pane = LoadPane();
 
             Console.SetIn(new StringReader("x\n2\n"));
             Assert.False((bool)Call(pane, "AskForUnarchiveWithoutInterface"));
+            Console.SetIn(new StringReader("x\n1\n"));
+            Assert.True((bool)Call(pane, "AskForUnarchiveWithoutInterface"));
+            Assert.Equal(-1, Console.In.Peek());
             Console.SetIn(new StringReader(""));
             Assert.True((bool)Call(pane, "AskForUnarchiveWithoutInterface"));
         }

@@ -342,9 +342,9 @@ namespace EwEcpDownloaderAddin
         }
 
         /// <summary>
-        /// A stored "True" skips the question entirely. The check box state is written back
-        /// whichever button is chosen, so ticking it and choosing "do nothing" still mutes the
-        /// dialog for later archives.
+        /// A stored "True" skips the question entirely. It is stored only when the check box is
+        /// ticked and "unarchive without wizard" is chosen; ticking it and choosing "do nothing"
+        /// stores "False", so a later archive is asked about again.
         /// </summary>
         protected bool AskForUnarchiveWithoutInterface()
         {
@@ -370,11 +370,13 @@ namespace EwEcpDownloaderAddin
             ewDialogTask.addButton(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_DO_NOTHING), Convert.ToInt32(AnswerRunningWizard.kNo));
             object tmp = ewDialogTask.show(out errorCode);
 
-            AddinContainer.Get<EwApplicationX>().writeUserProfile(UNARCHIVE_MUTE_PROFILE_ID, ewDialogTask.getCheckState().ToString());
-
             // Only the "unarchive without wizard" button returns true; closing the dialog any
             // other way counts as a refusal.
-            return Convert.ToInt32(tmp) == Convert.ToInt32(AnswerRunningWizard.kYes); 
+            bool accepted = Convert.ToInt32(tmp) == Convert.ToInt32(AnswerRunningWizard.kYes);
+
+            AddinContainer.Get<EwApplicationX>().writeUserProfile(UNARCHIVE_MUTE_PROFILE_ID, (ewDialogTask.getCheckState() && accepted).ToString());
+
+            return accepted;
         }
 
         /// <summary>
