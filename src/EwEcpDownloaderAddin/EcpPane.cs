@@ -643,15 +643,17 @@ namespace EwEcpDownloaderAddin
                         DateTimeOffset now = DateTimeOffset.Now;
                         // WaitForInputIdle can return before the main window exists, so the handle
                         // is polled every 50 ms. The poll stops once mTimeOut seconds have passed,
-                        // 60 by default. A TimeoutException leaves mEcpDlProcess set and
-                        // mnWindowHandle at 0, so a later call neither starts a new process nor
-                        // toggles the pane.
+                        // 60 by default. On a time-out the process is ended and forgotten, so a
+                        // later call starts a new one.
                         while (mEcpDlProcess.MainWindowHandle == IntPtr.Zero)
                         {
                             Thread.Sleep(50);
 
                             if (DateTimeOffset.Now.Subtract(now).TotalSeconds > mTimeOut)
                             {
+                                mEcpDlProcess.Kill();
+                                mEcpDlProcess.Dispose();
+                                mEcpDlProcess = null;
                                 throw new TimeoutException("Timed out");
                             }
                         }
