@@ -39,7 +39,7 @@ namespace EwEcpDownloaderAddin
         protected override string ControlImagePath => EmbeddedResourceExtractor.ExtractResourceFileInApplicationTemp("EwEcpDownloaderAddin.ico.idi_electrical_content_portal.ico");
         protected override EwRibbonControlType RibbonControlType => EwRibbonControlType.kControlButton;
         protected override EwRibbonButtonSize RibbonButtonSize => EwRibbonButtonSize.kButtonSize16;
-        protected override string Tooltip => "Electrical Content Portal";
+        protected override string Tooltip => NonTranslatableResource.ElectricalContentPortal;
 
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace EwEcpDownloaderAddin
             {
                 System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_ERROR_IMPOSSIBLE_TO_FIND_EXE),
                     GetApplicationFileName()),
-                    "Electrical Content Portal Downloader", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    NonTranslatableResource.ECPDownloader, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return EwErrorCode.EW_INVALID_OBJECT;
             }
             ShareEwUiCommonTextResources();
@@ -154,7 +154,7 @@ namespace EwEcpDownloaderAddin
             EwErrorCode errorCode;
             if (AddinContainer.Get<EwApplicationX>().getSoftType(out errorCode) == EwSeSoftType.kEwSeSoftTypeElectricalSchematicDesign)
             {
-                return "Electrical Content Portal";
+                return NonTranslatableResource.ElectricalContentPortal;
             }
             return string.Empty;
         }
@@ -324,7 +324,7 @@ namespace EwEcpDownloaderAddin
                 }
 
                 EwDialogProgressX ewDialogProgressX = AddinContainer.Get<EwApplicationX>().getEwDialogProgress(out errorCode);
-                ewDialogProgressX?.setTitle("Electrical Content Portal");
+                ewDialogProgressX?.setTitle(NonTranslatableResource.ElectricalContentPortal);
                 ewDialogProgressX?.setMessage(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_UNARCHIVE));
                 ewDialogProgressX?.setSnake(1);
                 ewDialogProgressX?.show(1);
@@ -403,8 +403,8 @@ namespace EwEcpDownloaderAddin
             else
             {
                 VerifyCefSharpdll = CheckState.kFail;
-                System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_CANNOT_LOAD_ADDIN), "ECP", strDLLCefSharpPath),
-                    "Electrical Content Portal Downloader", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_CANNOT_LOAD_ADDIN), NonTranslatableResource.ECP, strDLLCefSharpPath),
+                    NonTranslatableResource.ECPDownloader, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
 
             return VerifyCefSharpdll == CheckState.kOk;
@@ -442,7 +442,7 @@ namespace EwEcpDownloaderAddin
             ecpAddedControl = currentControl;
 
             currentControl.setDescription(
-                string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_DISPLAY_SIDE_PANEL_FOR), "Electrical Content Portal Downloader"));
+                string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_DISPLAY_SIDE_PANEL_FOR), NonTranslatableResource.ECPDownloader));
             return errorCode;
         }
 
@@ -586,11 +586,11 @@ namespace EwEcpDownloaderAddin
                     // A downloader already running, for example from another application instance,
                     // blocks attaching a second one; only one downloader process is allowed at a
                     // time.
-                    if (Process.GetProcessesByName("ECPDownloader").Length != 0)
+                    if (Process.GetProcessesByName(NonTranslatableResource.ECPDownloaderProcess).Length != 0)
                     {
                         System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_ERROR_IMPOSSIBLE_TO_DISPLAY_ECP_PAN),
-                            "Electrical Content Portal Downloader"),
-                            "Electrical Content Portal Downloader", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                            NonTranslatableResource.ECPDownloader),
+                            NonTranslatableResource.ECPDownloader, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         return false;
                     }
 
@@ -623,8 +623,8 @@ namespace EwEcpDownloaderAddin
                     arg += " --tmpFolder=\"" + GetElectricalTemporaryFolderPath() + '\"';
 
                     ewDialogProgressX = AddinContainer.Get<EwApplicationX>().getEwDialogProgress(out _);
-                    ewDialogProgressX.setTitle("Electrical Content Portal");
-                    ewDialogProgressX.setMessage(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_LOADING_DOWNLOADER), "Electrical Content Portal Downloader"));
+                    ewDialogProgressX.setTitle(NonTranslatableResource.ElectricalContentPortal);
+                    ewDialogProgressX.setMessage(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_LOADING_DOWNLOADER), NonTranslatableResource.ECPDownloader));
                     ewDialogProgressX.setSnake(1);
                     ewDialogProgressX.setCancelEnable(0);
                     ewDialogProgressX.show(1);
@@ -671,8 +671,8 @@ namespace EwEcpDownloaderAddin
             }
             catch(TimeoutException)
             {
-                System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_TIME_OUT), mTimeOut, "ECP"),
-                    "Electrical Content Portal Downloader", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(string.Format(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_TIME_OUT), mTimeOut, NonTranslatableResource.ECP),
+                    NonTranslatableResource.ECPDownloader, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return true;
             }
             finally
