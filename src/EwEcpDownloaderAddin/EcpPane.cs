@@ -59,8 +59,7 @@ namespace EwEcpDownloaderAddin
         {
             errorCode = EwErrorCode.EW_NO_ERROR;
 
-            int iFlags = 16777217;
-            return iFlags;
+            return 16777217;
         }
 
         public override EwErrorCode execute(EwCommandContextX commandContextX)
@@ -368,11 +367,10 @@ namespace EwEcpDownloaderAddin
             ewDialogTask.setMainIcon(EwIconIndex.kIconHelp);
             ewDialogTask.addButton(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_UNARCHIVE_WITHOUT_WIZARD), Convert.ToInt32(AnswerRunningWizard.kYes));
             ewDialogTask.addButton(ResourceMapping.LoadStrEwiUiRc(EwUiCommonResourceText.k_EW_STR_ECP_DO_NOTHING), Convert.ToInt32(AnswerRunningWizard.kNo));
-            object tmp = ewDialogTask.show(out errorCode);
 
             // Only the "unarchive without wizard" button returns true; closing the dialog any
             // other way counts as a refusal.
-            bool accepted = Convert.ToInt32(tmp) == Convert.ToInt32(AnswerRunningWizard.kYes);
+            bool accepted = ewDialogTask.show(out errorCode) == Convert.ToInt32(AnswerRunningWizard.kYes);
 
             AddinContainer.Get<EwApplicationX>().writeUserProfile(UNARCHIVE_MUTE_PROFILE_ID, (ewDialogTask.getCheckState() && accepted).ToString());
 
@@ -761,9 +759,7 @@ namespace EwEcpDownloaderAddin
 
             var getEcpServiceTicketRequest = new GetEcpServiceTicketRequest();
             getEcpServiceTicketRequest.EcpUrl = Properties.Settings.Default.EcpUrl;
-            var ticket = Task.Run(async () => await eSX3DExperienceConnectionApiClient.GetEcpServiceTicketAsync(getEcpServiceTicketRequest)).Result.Data;
-
-            return ticket;
+            return Task.Run(async () => await eSX3DExperienceConnectionApiClient.GetEcpServiceTicketAsync(getEcpServiceTicketRequest)).Result.Data;
         }
 
         /// <summary>
