@@ -32,7 +32,7 @@ namespace EwEcpDownloaderAddin
         public override int CreationOrder => base.CreationOrder;
         public override string CommandName => "launchEcpPane"; // command name
 
-        protected override string RibbonTabSelector => 3.ToString();
+        protected override string RibbonTabSelector => "3";
         protected override string RibbonGroupSelector => "30";
 
         protected override string ControlCaption => GetControlCaption();
